@@ -31,7 +31,7 @@ namespace Install
                     {
                         // Any value that is not a Dictionary<string, object>, null included,
                         // resets the tile to its loading state with no link.
-                        lblTitle.Text = "加载中..."; pictureIcon.Image = null; url = string.Empty; return;
+                        lblTitle.Text = "加载中..."; pictureIcon.Image = null; url = string.Empty; pendingIconUrl = null; return;
                     }
 
                     // Missing keys give an empty title, an empty link or no icon; they never

@@ -82,6 +82,16 @@ public class Form4ListViewItemTests
     }
 
     [Fact]
+    public void ResetToLoadingDropsSlowIcon()
+    {
+        var item = Tile(new Dictionary<string, object> { { "name", "A" }, { "icon", ServeIcon(1000) } });
+        item.DataSource = null;
+        Pump(() => Icon(item).Image != null, 4000);
+        Assert.Equal("加载中...", Title(item).Text);
+        Assert.Null(Icon(item).Image);
+    }
+
+    [Fact]
     public void MouseDownOnTitleAndIconSelectsTile()
     {
         var item = Tile(null);
