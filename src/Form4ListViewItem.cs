@@ -31,7 +31,7 @@ namespace Install
                     {
                         // Any value that is not a Dictionary<string, object>, null included,
                         // resets the tile to its loading state with no link.
-                        lblTitle.Text = "加载中..."; pictureIcon.Image = null; url = string.Empty; pendingIconUrl = null; return;
+                        lblTitle.Text = "加载中..."; using (pictureIcon.Image) pictureIcon.Image = null; url = string.Empty; pendingIconUrl = null; return;
                     }
 
                     // Missing keys give an empty title, an empty link or no icon; they never
@@ -41,7 +41,7 @@ namespace Install
                     string icon = dict.ContainsKey("icon") ? Convert.ToString(dict["icon"]) : null;
 
                     // 清空旧图
-                    pictureIcon.Image = null;
+                    using (pictureIcon.Image) pictureIcon.Image = null;
                     // Recorded before the download starts so a finished download can check it
                     // against the latest icon; a download whose URL no longer matches drops its
                     // image.
@@ -61,17 +61,29 @@ namespace Install
                                 using (HttpWebResponse resp = (HttpWebResponse)req.GetResponse())
                                 using (Stream st = resp.GetResponseStream())
                                 {
-                                    // Image.FromStream keeps reading from its stream, yet the
-                                    // stream is closed when the using block ends.
-                                    var img = Image.FromStream(st);
+                                    // Image.FromStream reads from its stream for as long as the
+                                    // image lives, so it gets a copy that is never closed.
+                                    var ms = new MemoryStream();
+                                    st.CopyTo(ms);
+                                    var img = Image.FromStream(ms);
                                     // 确认仍是当前项的图标请求
                                     if (pendingIconUrl == icon)
                                     {
-                                        // Setting Image must happen on the UI thread. BeginInvoke
-                                        // throws if the handle is not created or already gone, and
-                                        // that throw is discarded.
-                                        try { this.BeginInvoke((MethodInvoker)(() => { pictureIcon.Image = img; })); } catch { }
+                                        // Setting Image must happen on the UI thread, and the check is
+                                        // made again there, as DataSource may change meanwhile.
+                                        // BeginInvoke throws if the handle is not created or already
+                                        // gone, and the image is then dropped.
+                                        try
+                                        {
+                                            this.BeginInvoke((MethodInvoker)(() =>
+                                            {
+                                                if (pendingIconUrl == icon) { using (pictureIcon.Image) pictureIcon.Image = img; }
+                                                else img.Dispose();
+                                            }));
+                                        }
+                                        catch { img.Dispose(); }
                                     }
+                                    else img.Dispose();
                                 }
                             }
                             catch
